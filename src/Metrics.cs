@@ -92,15 +92,13 @@ namespace BradaTra
         /// <returns></returns>
         public static bool Track(string user, int evtId, string content = "", long startAt = 0, long duration = 0)
         {
-            // Returns false both when disabled and in every other case; no request is sent from
-            // this synchronous overload.
             if (!IsEnabled)
             {
                 Debug.WriteLine("Track:Disabled");
                 return false;
             }
 
-            return false;
+            return Task.Run(() => TrackAsync(user, evtId, content, startAt, duration)).Result;
         }
         /// <summary>
         /// Track an Event
@@ -145,11 +143,10 @@ namespace BradaTra
             string path = "/xiaowei/client/v1/timestamp";
 
             // Host is joined with the path by plain concatenation; a trailing slash on Host yields
-            // a double slash. Errors from this call are not inside the try, so they reach the
-            // caller.
-            string json = await HttpRequest.GetAsync(Host + path, Token.Type, Token.Value, null);
+            // a double slash.
             try
             {
+                string json = await HttpRequest.GetAsync(Host + path, Token.Type, Token.Value, null);
                 JsonObject jo = JsonObject.Parse(json);
                 // The number is read as a double then truncated; a missing or non-numeric field
                 // throws and falls to null.

@@ -40,6 +40,19 @@ namespace BradaTra.Tests
         }
 
         [Fact]
+        public void TrackSendsTheEventBlocking()
+        {
+            using (TestServer server = new TestServer("{\"code\":201}"))
+            {
+                Metrics.Initialize(server.Host, Token, App, Device);
+
+                Assert.True(Metrics.Track("gaga", (int)XwEventType.Launch, "Launch"));
+
+                Assert.Contains("\"event\":{\"id\":1,\"content\":\"Launch\"", Assert.Single(server.Requests).Body);
+            }
+        }
+
+        [Fact]
         public async Task TrackAsyncFailsOnRejectionBrokenAnswerOrMissingSetup()
         {
             using (TestServer server = new TestServer("{\"code\":400}"))
@@ -73,7 +86,7 @@ namespace BradaTra.Tests
         }
 
         [Fact]
-        public async Task TimestampIsNullOnMissingFieldOrToken()
+        public async Task TimestampIsNullOnMissingFieldTokenOrServer()
         {
             using (TestServer server = new TestServer("{\"time\":1}"))
             {
@@ -84,6 +97,9 @@ namespace BradaTra.Tests
                 Assert.Null(await Metrics.Timestamp());
                 Assert.Single(server.Requests);
             }
+
+            Metrics.Initialize("http://127.0.0.1:" + FreePort(), Token, null, null);
+            Assert.Null(await Metrics.Timestamp());
         }
 
         [Fact]
